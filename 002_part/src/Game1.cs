@@ -116,7 +116,7 @@ namespace PhotoViewer
             //Check if we have loaded a texture
             if (pictureTexture != null)
             {
-                //Starts sprite batch and displays our picture
+                //Starts sprite batch and displays our picture, tinted red
                 spriteBatch.Begin();
                 spriteBatch.Draw(pictureTexture, pictureRectangle, new Color(255, 0, 0, 10));
                 spriteBatch.End();
