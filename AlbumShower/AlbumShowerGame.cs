@@ -17,7 +17,7 @@ namespace AlbumShower
         private GraphicsDeviceManager graphics;
         private SpriteBatch spriteBatch;
 
-        private MediaLibrary libray;
+        private MediaLibrary library;
 
         private Song selectedSong;
 
@@ -216,9 +216,9 @@ namespace AlbumShower
             // Create a new SpriteBatch, which can be used to draw textures.
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            libray = new MediaLibrary();
+            library = new MediaLibrary();
 
-            foreach (Album album in libray.Albums)
+            foreach (Album album in library.Albums)
             {
                 if (album.HasArt)
                 {

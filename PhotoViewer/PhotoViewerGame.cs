@@ -18,7 +18,7 @@ namespace PhotoViewer
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
         Texture2D pictureTexture;
-        MediaLibrary libray;
+        MediaLibrary library;
         PictureCollection pics;
         Random rand = new Random();
         Rectangle pictureRectangle;
@@ -65,8 +65,8 @@ namespace PhotoViewer
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
             //Accesses the pictures and saves in collection of pictures
-            libray = new MediaLibrary();
-            pics = libray.Pictures;
+            library = new MediaLibrary();
+            pics = library.Pictures;
             randomPicture(); //load texture from random pic
         }
 
