@@ -86,9 +86,7 @@ namespace PhotoViewer
         protected override void Update(GameTime gameTime)
         {
             //After reading controller state, immediately exit game if back is pressed
-            GamePadState state = GamePad.GetState(PlayerIndex.One);
-            GamePadButtons buttons = state.Buttons;
-            if (buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
                 this.Exit();
 
             var touchCollection = TouchPanel.GetState();
